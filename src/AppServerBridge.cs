@@ -24,8 +24,8 @@ namespace KactusClient
         #region "Tipificadas"
 
         /// <summary>
-        /// Replaced by Set_Appserver on every reconnect. The previous channel is not closed there,
-        /// and only the current one is closed in Dispose.
+        /// Replaced by Set_Appserver on every reconnect. The previous channel is aborted there, and
+        /// only the current one is closed in Dispose.
         /// </summary>
         ServiceReference.IAppServerWcf com;
 
@@ -92,19 +92,11 @@ namespace KactusClient
                     return NOData;
                 }
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-
+                // The server may have applied the delta, so it is not sent again.
                 InicializaServer();
-                Data = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (Data == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return Data;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -536,8 +528,8 @@ namespace KactusClient
             }
         }
         /// <summary>
-        /// On a communication failure or timeout, the statement is sent a second time after the
-        /// reconnect.
+        /// On a communication failure, the statement is sent a second time after the reconnect. On a
+        /// timeout it reconnects but does not send it again.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -567,16 +559,11 @@ namespace KactusClient
                 pDataOUT = mo;
                 return ret;
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
+                // The server may have run the statement, so it is not sent again.
                 InicializaServer();
-                object[] po;
-                po = (object[])pDataIN;
-                object[] mo;
-                int ret;
-                ret = com.EjecutarSQL(po, out mo, out pStError);
-                pDataOUT = mo;
-                return ret;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
@@ -682,6 +669,10 @@ namespace KactusClient
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
         #endregion

@@ -180,9 +180,15 @@ namespace KNmGDpreBD.Tests
             object ownerData = null;
             int recsOut;
 
+            // Under Mono a dropped connection fails as a timeout. A timed out statement or delta may
+            // have run on the server, so it is not sent again; the reconnect serves the next call.
             ReiniciarServidor();
+            Assert.Contains("System.TimeoutException", Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out txtError)).Message);
             Assert.Equal(1, bridge.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out txtError));
             Assert.Equal(new object[] { "ana:SELECT 1" }, (object[])dataOut);
+
+            ReiniciarServidor();
+            Assert.Contains("System.TimeoutException", Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("Prov", "d1", 3, out recsOut, ref ownerData)).Message);
 
             ReiniciarServidor();
             Assert.Equal("ana:Prov|1|0||{}", bridge.AS_GetRecords("Prov", 1, out recsOut, 0, "", ref parametros, ref ownerData));
