@@ -14,7 +14,7 @@ namespace KactusClient
         /// <summary>
         /// Must be called first, since it creates the channel that every other member uses.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         #region "Métodos de la interface IAppServerBridge"
 
