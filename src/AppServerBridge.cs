@@ -325,15 +325,15 @@ namespace KactusClient
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
             object[] po;
-            object[] moo;
+            object[] mo;
 
             try
             {
                 g_data_in = p_data_in;
                 po = (object[])p_data_in;
                 int ret;
-                ret = com.ProgramLogin(po, out moo, out p_txtError);
-                p_data_out = moo;
+                ret = com.ProgramLogin(po, out mo, out p_txtError);
+                p_data_out = mo;
                 return ret;
             }
             catch (System.ServiceModel.FaultException ex)
