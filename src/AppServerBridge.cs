@@ -481,9 +481,7 @@ namespace KactusClient
             {
                 object[] poDataIN;
                 poDataIN = (object[])pDataIN;
-                int ret;
-                ret = com.GenerarRMT(poDataIN);
-                return ret;
+                return com.GenerarRMT(poDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
